@@ -117,10 +117,11 @@ namespace SecureClientCore
       CspParameters csp = new CspParameters(DEFAULT_CSP_TYPE, DEFAULT_CSP_NAME);
       csp.KeyContainerName = KEY_CONTAINER_NAME_PREFIX + DateTime.Now.Ticks.ToString();
 
-      generatedKeyPair = new RSACryptoServiceProvider(KeySize, csp);
+      // CspParameters and the key container info need Windows CAPI; elsewhere the key has no container
+      generatedKeyPair = OperatingSystem.IsWindows() ? new RSACryptoServiceProvider(KeySize, csp) : new RSACryptoServiceProvider(KeySize);
       Log.WriteInfo("New keys generated");
       Log.WriteInfo("Generated key pair info:");
-      Log.WriteInfo(generatedKeyPair.CspKeyContainerInfo.ProviderName + " - " + generatedKeyPair.CspKeyContainerInfo.KeyContainerName);
+      if (OperatingSystem.IsWindows()) Log.WriteInfo(generatedKeyPair.CspKeyContainerInfo.ProviderName + " - " + generatedKeyPair.CspKeyContainerInfo.KeyContainerName);
     }
 
     public void DiscardKeys()
@@ -137,7 +138,7 @@ namespace SecureClientCore
     {
       X509Certificate2 publicCert = new X509Certificate2(Convert.FromBase64String(publicCerDER));
       Log.WriteInfo("CreateFullCertificate key info:");
-      Log.WriteInfo(generatedKeyPair.CspKeyContainerInfo.ProviderName + " - " + generatedKeyPair.CspKeyContainerInfo.KeyContainerName);
+      if (OperatingSystem.IsWindows()) Log.WriteInfo(generatedKeyPair.CspKeyContainerInfo.ProviderName + " - " + generatedKeyPair.CspKeyContainerInfo.KeyContainerName);
       return publicCert.CopyWithPrivateKey(generatedKeyPair);
     }
 

@@ -105,7 +105,7 @@ namespace AvaloniaGUI.Views
                 } 
                 // The whole list is assigned at once; if the combo box isn't found, no items are
                 // loaded.
-                comboList.Items = comboItems;
+                comboList.ItemsSource = comboItems;
             }
         }
 

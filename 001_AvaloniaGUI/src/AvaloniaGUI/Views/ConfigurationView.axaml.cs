@@ -5,7 +5,6 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using AvaloniaGUI.Models;
-using Solsalia.Models;
 using Solsalia.Views;
 using SecureClientCore;
 

@@ -29,9 +29,11 @@ namespace AvaloniaGUI.Views
         private void OkButton_Click(object? sender, RoutedEventArgs e)
         {
             Hide();
-            if(okButtonDelegate_ is not null)
-                okButtonDelegate_();
+            // Cleared first, so that the delegate may set the next OK action (as signing does)
+            NoParamDelegate? okDelegate = okButtonDelegate_;
             ClearAllDelegates();
+            if(okDelegate is not null)
+                okDelegate();
         }
 
         private void CloseButton_Click(object? sender, RoutedEventArgs e)

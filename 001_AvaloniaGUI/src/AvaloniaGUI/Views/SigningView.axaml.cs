@@ -137,7 +137,7 @@ namespace AvaloniaGUI.Views
                 
             FileDialogFilter allFileFilters = new FileDialogFilter();
             allFileFilters.Name = "All files (*)";
-            allFileFilters.Extensions = new List<string> { "*.*" };
+            allFileFilters.Extensions = new List<string> { "*" };
             openFileDialog.Filters.Add(allFileFilters);
 
             var result = await openFileDialog.ShowAsync(WindowUtils.GetMainWindow());
