@@ -123,8 +123,12 @@ namespace ClientTests
       var window = TestApp.Start();
       window.Configure("3456789");
       Assert.Equal(TO_STORE, window.Download("Sample Logistics AB", "3456789012"));
+      window.View<MainView>().Click("Certificate Renewal");
 
-      Assert.Equal(TO_STORE, Renew(window, "3456789"));
+      // The request runs off the UI thread, so the window shows its progress meanwhile
+      window.View<RenewView>().Click("Renew Certificate");
+      Assert.Equal("Getting new certificate", window.View<MessageBox>().Named<TextBlock>("Message").Text);
+      Assert.Equal(TO_STORE, window.Message());
 
       X509Certificate2[] certificates = TestApp.StoredCertificates("My", "3456789");
       Assert.Equal(2, certificates.Length);

@@ -10,12 +10,14 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using AvaloniaGUI.Views;
 using CertService;
 using Solsalia.Views;
@@ -104,8 +106,14 @@ namespace ClientTests
       window.View<MessageBox>().Named<Button>("OkButton").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
     }
 
+    // Requests and signing run off the UI thread: their result comes with the OK button back
     public static string Message(this MainWindow window)
     {
+      for (int waited = 0; waited < 30000 && !window.View<MessageBox>().Named<Button>("OkButton").IsVisible; waited += 10)
+      {
+        Thread.Sleep(10);
+        Dispatcher.UIThread.RunJobs();
+      }
       Assert.True(window.View<MessageBox>().IsVisible);
       return window.View<MessageBox>().Named<TextBlock>("Message").Text;
     }

@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using Solsalia.Views;
 using Avalonia.Layout;
 using System;
+using System.Threading.Tasks;
 using Avalonia.Controls.Presenters;
 
 namespace AvaloniaGUI.Views
@@ -228,7 +229,7 @@ namespace AvaloniaGUI.Views
         /// Parameters are filled before validation, but the server address and file path are added
         /// only after the inputs pass.
         /// </summary>
-        public void GetCertButtonClick()
+        public async void GetCertButtonClick()
         {
             RequestCertParameters p = new RequestCertParameters();
             p.CertificateReceiver = Reciever;
@@ -273,9 +274,20 @@ namespace AvaloniaGUI.Views
             messageBox.SetOkDelegate(() => { });
             messageBox.Show();
 
-            // The call returns its result directly, and the same box is then reused to show the
-            // outcome with the OK button back.
-            var result = certController.RequestCertificate(p);
+            // The call runs off the UI thread with the form disabled, so the progress message shows
+            // and no key starts a second request meanwhile; its result, or the message of an
+            // exception it throws, is then shown in the same box with the OK button back.
+            IsEnabled = false;
+            ResultObject result;
+            try
+            {
+                result = await Task.Run(() => certController.RequestCertificate(p));
+            }
+            catch (Exception e)
+            {
+                result = new ResultObject(false, e.Message);
+            }
+            IsEnabled = true;
             messageBox.SetMessage(GetCertificateUserResultMessage(result, SaveToFile));
             messageBox.ShowOkButton();
         }

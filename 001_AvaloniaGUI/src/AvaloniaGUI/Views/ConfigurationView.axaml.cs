@@ -194,6 +194,10 @@ namespace AvaloniaGUI.Views
                             NotifyConfigChanges();
                             LoadConfig();
                         }
+                        else
+                        {
+                            SaveResultNotification("Saving the configuration failed!. Please try again.", false);
+                        }
 
                         SetResetButtonVisibility(false);
                         EnableHamburgerButton(true);

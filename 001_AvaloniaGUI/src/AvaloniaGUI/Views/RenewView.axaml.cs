@@ -8,6 +8,7 @@
  */
 using System;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
@@ -106,7 +107,7 @@ namespace AvaloniaGUI.Views
             }
         }
 
-        public void GetCertButtonClick()
+        public async void GetCertButtonClick()
         {
             // The request is filled in from the current inputs before validation, but it is sent
             // only if CheckUserInputs returns an empty string.
@@ -143,7 +144,20 @@ namespace AvaloniaGUI.Views
             messageBox.SetOkDelegate(delegate { });
             messageBox.Show();
 
-            ResultObject certResult = this.certController.RenewCertificate(renewCertParams);
+            // The renewal call runs off the UI thread with the form disabled, so the progress
+            // message shows and no key starts a second request meanwhile; a call that throws ends
+            // with its message, so the box gets its OK button back.
+            IsEnabled = false;
+            ResultObject certResult;
+            try
+            {
+                certResult = await Task.Run(() => this.certController.RenewCertificate(renewCertParams));
+            }
+            catch (Exception e)
+            {
+                certResult = new ResultObject(false, e.Message);
+            }
+            IsEnabled = true;
             // The OK button appears again only once the result message has replaced the progress
             // text.
             messageBox.SetMessage(GetCertificateUserResultMessage(certResult, this.SaveToFile));

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia;
@@ -170,7 +171,7 @@ namespace AvaloniaGUI.Views
             }
         }
 
-        public void ClickSignButton()
+        public async void ClickSignButton()
         {
             MessageBox messageBox  = WindowUtils.GetMainWindow().Find<MessageBox>("MessageBox");
             messageBox.SetMessage("Signing file...");
@@ -180,7 +181,9 @@ namespace AvaloniaGUI.Views
             messageBox.Show();
 
             IConfig config = ConfigInstance.GetInstance();
-            ResultObject result = signController.Sign(CustomerId, SignerId, FilePath, config.OutputFolder, GetHash());
+            // Signing runs off the UI thread, so the progress message shows meanwhile
+            string hashAlgo = GetHash();
+            ResultObject result = await Task.Run(() => signController.Sign(CustomerId, SignerId, FilePath, config.OutputFolder, hashAlgo));
 
             if (result.Success)
             {
