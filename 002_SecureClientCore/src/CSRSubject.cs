@@ -37,9 +37,14 @@ namespace SecureClientCore
 
     public static string GetFlagValue(string csrString, string flag)
     {
-      string s = csrString.Substring(csrString.IndexOf(flag) + flag.Length);
+      int flagIndex = csrString.IndexOf(flag);
+      if(flagIndex < 0)
+      {
+        throw new ArgumentException("No " + flag + " value in '" + csrString + "'");
+      }
+      string s = csrString.Substring(flagIndex + flag.Length);
       int nextDelimiter = s.IndexOf(DELIMITER);
-      if(nextDelimiter > 0)
+      if(nextDelimiter >= 0)
       {
         s = s.Remove(nextDelimiter);
       }

@@ -485,7 +485,7 @@ namespace SecureClientCore
       }
       // Check for outer message
       XmlNode outerAppRespNode = outerDoc.SelectSingleNode("//cer:ApplicationResponse", outerMngr);
-      if (outerAppRespNode == null || outerAppRespNode.InnerText == null)
+      if (outerAppRespNode == null || outerAppRespNode.InnerText == "")
       {
         Log.WriteError("Invalid server response received. No ApplicationResponse found");
         Log.WriteError(soapReply);
@@ -526,7 +526,7 @@ namespace SecureClientCore
       if (innerRespCodeNode.InnerText != "00")
       {
         int code = int.Parse(innerRespCodeNode.InnerText);
-        string message = innerDoc.SelectSingleNode("//bxd:ResponseText", innerMngr).InnerText;
+        string message = innerDoc.SelectSingleNode("//bxd:ResponseText", innerMngr)?.InnerText;
         Log.WriteError("Non-successful code in inner message: " + innerRespCodeNode.InnerText + " : " + message);
         Log.WriteError(appResponse);
         return new ResultObject(false, message, code);
@@ -541,7 +541,7 @@ namespace SecureClientCore
       XmlNode innerCertNode = null;
       foreach (XmlNode cn in innerOuterCertNode.ChildNodes)
       {
-        if (cn.Name == "bxd:Certificate" && cn.InnerText != null)
+        if (cn.LocalName == "Certificate" && cn.NamespaceURI == innerMngr.LookupNamespace("bxd") && cn.InnerText != null)
         {
           innerCertNode = cn;
           break;

@@ -98,7 +98,7 @@ namespace SecureClientCore
         // Remove all unnecessary stuff from the the issuer name
         string issuer = certificate.IssuerName.Name;
         issuer = issuer.Substring(issuer.IndexOf("CN=") + 3);
-        issuer = issuer.Remove(issuer.IndexOf(','));
+        issuer = issuer.Split(',')[0];
 
         // Add the issuer name and serial of the certificate used for signing in the KeyInfo
         keyInfoX509Data.AddIssuerSerial(issuer, certificate.SerialNumber);

@@ -16,13 +16,13 @@ namespace ClientTests
   public class SigningTests
   {
     // A certificate for the signer ID in the user's store, issued under a known issuer name
-    private static X509Certificate2 StoreSignerCertificate(string signerId)
+    private static X509Certificate2 StoreSignerCertificate(string signerId, string issuer = "CN=Miderel Corporate CA 01, O=Test, C=FI")
     {
       DateTimeOffset now = DateTimeOffset.UtcNow;
       using RSA caKey = RSA.Create(2048);
       RSA key = RSA.Create(2048);
       X509Certificate2 certificate = new CertificateRequest("C=FI, CN=Signer, SERIALNUMBER=" + signerId, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
-        .Create(new X500DistinguishedName("CN=Miderel Corporate CA 01, O=Test, C=FI"), X509SignatureGenerator.CreateForRSA(caKey, RSASignaturePadding.Pkcs1),
+        .Create(new X500DistinguishedName(issuer), X509SignatureGenerator.CreateForRSA(caKey, RSASignaturePadding.Pkcs1),
                 now.AddHours(-1), now.AddDays(30), new byte[] { 1, 2, 3 }).CopyWithPrivateKey(key);
       using X509Store store = new X509Store("My", StoreLocation.CurrentUser);
       store.Open(OpenFlags.ReadWrite);
@@ -40,21 +40,22 @@ namespace ClientTests
     }
 
     [AvaloniaTheory]
-    [InlineData(1, "http://www.w3.org/2001/04/xmlenc#sha256")]
-    [InlineData(0, "http://www.w3.org/2000/09/xmldsig#sha1")]
-    public void Sign_WritesTheFileSignedWithTheSignersCertificate(int hashIndex, string digestMethod)
+    [InlineData("SIGNER1", 1, "http://www.w3.org/2001/04/xmlenc#sha256", "CN=Miderel Corporate CA 01, O=Test, C=FI")]
+    [InlineData("SIGNER0", 0, "http://www.w3.org/2000/09/xmldsig#sha1", "CN=Miderel Corporate CA 01, O=Test, C=FI")]
+    [InlineData("SIGNERCN", 1, "http://www.w3.org/2001/04/xmlenc#sha256", "CN=Miderel Corporate CA 01")]
+    public void Sign_WritesTheFileSignedWithTheSignersCertificate(string signerId, int hashIndex, string digestMethod, string issuer)
     {
-      X509Certificate2 certificate = StoreSignerCertificate("SIGNER" + hashIndex);
-      File.WriteAllText("invoice" + hashIndex + ".txt", "Invoice 42");
+      X509Certificate2 certificate = StoreSignerCertificate(signerId, issuer);
+      File.WriteAllText(signerId + ".txt", "Invoice 42");
       var window = TestApp.Start();
-      SigningView view = OpenSigning(window, "SIGNER" + hashIndex, "invoice" + hashIndex + ".txt");
+      SigningView view = OpenSigning(window, signerId, signerId + ".txt");
       view.Named<ComboBox>("HashCombo").SelectedIndex = hashIndex;
 
       view.Click("Process");
       Assert.Equal("The file is ready to be signed", window.Message());
       window.Ok();
 
-      string output = Path.Combine(TestApp.OUTPUT_FOLDER, "invoice" + hashIndex + ".txt.signed.xml");
+      string output = Path.Combine(TestApp.OUTPUT_FOLDER, signerId + ".txt.signed.xml");
       Assert.Equal("The file was signed and saved as " + output, window.Message());
       XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
       doc.LoadXml(File.ReadAllText(output));
@@ -62,6 +63,7 @@ namespace ClientTests
       signedXml.LoadXml((XmlElement)doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
       Assert.True(signedXml.CheckSignature(certificate, true));
       Assert.Equal(digestMethod, ((Reference)signedXml.SignedInfo.References[0]).DigestMethod);
+      Assert.Equal("Miderel Corporate CA 01", doc.GetElementsByTagName("X509IssuerName", SignedXml.XmlDsigNamespaceUrl)[0].InnerText);
       Assert.Equal("Invoice 42", Encoding.UTF8.GetString(Convert.FromBase64String(doc.GetElementsByTagName("Content")[0].InnerText)));
       Assert.Equal("SENDER01", doc.GetElementsByTagName("CustomerId")[0].InnerText);
       window.Ok();
