@@ -25,29 +25,29 @@ namespace SecureClientCore
 
     public ResultObject CheckCACertificatesArePresent()
     {
-      ResultObject r = new ResultObject(true);
-      X509Certificate2Collection cc = new X509Certificate2Collection();
+      ResultObject result = new ResultObject(true);
+      X509Certificate2Collection missingCerts = new X509Certificate2Collection();
 
       foreach (X509Certificate2 cert in CACerts)
       {
         if (!certMngr.IsCertificateInStore(cert, StoreName))
         {
-          cc.Add(cert);
-          r.Success = false;
+          missingCerts.Add(cert);
+          result.Success = false;
         }
       }
-      r.Data = cc;
+      result.Data = missingCerts;
 
-      if (cc.Count > 0)
+      if (missingCerts.Count > 0)
       {
         Log.WriteInfo("Following certificates not found in " + StoreName);
-        foreach (X509Certificate2 cert in cc)
+        foreach (X509Certificate2 cert in missingCerts)
         {
           Log.WriteInfo("  *  " + cert.Thumbprint);
         }
       }
 
-      return r;
+      return result;
     }
 
     public ResultObject StoreCACertificates(X509Certificate2Collection certs)

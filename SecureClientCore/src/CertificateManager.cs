@@ -99,12 +99,10 @@ namespace SecureClientCore
 
     public void GenerateAndStoreTest()
     {
-      int KeySizeBits = 2048;
-
       CspParameters csp = new CspParameters(DEFAULT_CSP_TYPE, DEFAULT_CSP_NAME);
       csp.KeyContainerName = KEY_CONTAINER_NAME_PREFIX + "TEST_" + DateTime.Now.Ticks.ToString();
 
-      var rsaCsp = new RSACryptoServiceProvider(KeySizeBits, csp);
+      new RSACryptoServiceProvider(DEFAULT_KEY_SIZE, csp);
     }
 
     private delegate bool ProcessCertificate(X509Certificate2 certificate, X509Store store);
@@ -165,7 +163,7 @@ namespace SecureClientCore
     private static void IterateCertificateStore(string[] storeNames, ProcessCertificate processFunction, OpenFlags flags = OpenFlags.OpenExistingOnly)
     {
 
-      foreach (StoreLocation location in (StoreLocation[])Enum.GetValues(typeof(StoreLocation)))
+      foreach (StoreLocation location in Enum.GetValues<StoreLocation>())
       {
         foreach (string storeName in storeNames)
         {
@@ -319,19 +317,19 @@ namespace SecureClientCore
             0x09,
 
             // OID 1.2.840.113549.1.1.5
-            42,
-            134,
-            72,
-            134,
-            247,
-            13,
-            1,
-            1,
-            5,
+            0x2A,
+            0x86,
+            0x48,
+            0x86,
+            0xF7,
+            0x0D,
+            0x01,
+            0x01,
+            0x05,
 
             // NULL
-            5,
-            0
+            0x05,
+            0x00
           };
         }
         throw new InvalidOperationException();
