@@ -94,14 +94,14 @@ namespace AvaloniaGUI.Views
                     // add separator
                     if(code.StartsWith("SE"))
                     {
-                        var itemse = new ComboBoxItem();
-                        itemse.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left;
+                        var separatorItem = new ComboBoxItem();
+                        separatorItem.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left;
                         Separator separator = new Separator();
                         separator.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left;
-                        itemse.Content = separator;
-                        itemse.Focusable = false;
-                        itemse.IsEnabled = false;
-                        comboItems.Add(itemse);
+                        separatorItem.Content = separator;
+                        separatorItem.Focusable = false;
+                        separatorItem.IsEnabled = false;
+                        comboItems.Add(separatorItem);
                     }
                 } 
                 // The whole list is assigned at once; if the combo box isn't found, no items are
@@ -116,14 +116,14 @@ namespace AvaloniaGUI.Views
         /// </summary>
         private void UpdateOnConfig()
         {
-            IConfig autoConfig = ConfigInstance.GetInstance();
+            IConfig config = ConfigInstance.GetInstance();
             // set signerId 
-            UserId = autoConfig.SignerID;
+            UserId = config.SignerID;
             TextBox? signerTextBox = this.Find<TextBox>("IdTextBox");
             
             if (signerTextBox != null)
             {
-                signerTextBox.Text = autoConfig.SignerID;
+                signerTextBox.Text = config.SignerID;
             }
         }
 
@@ -166,12 +166,12 @@ namespace AvaloniaGUI.Views
             }
         }
 
-        private void SetRadioButtons(string componentName, bool selectedIndex)
+        private void SetRadioButtons(string componentName, bool isChecked)
         {
-            RadioButton? f = this.Find<RadioButton>(componentName);
-            if (f != null)
+            RadioButton? radioButton = this.Find<RadioButton>(componentName);
+            if (radioButton != null)
             {
-                f.IsChecked = selectedIndex;
+                radioButton.IsChecked = isChecked;
             }
         }
 
@@ -183,13 +183,13 @@ namespace AvaloniaGUI.Views
         {
             // There should always be a default value for the key length
             // if for some reason there is no active value, send empty string
-            string keyLengthThousand = "";
+            string keyLength = "";
             ComboBox? keyCombo = this.Find<ComboBox>("KeyCombo");
             if (keyCombo != null && keyCombo.SelectedItem != null)
             {
-                keyLengthThousand = ((ComboBoxItem)keyCombo.SelectedItem).Content.ToString() ?? "";
+                keyLength = ((ComboBoxItem)keyCombo.SelectedItem).Content.ToString() ?? "";
             }
-            return keyLengthThousand;
+            return keyLength;
         }
 
         /// <summary>
@@ -201,11 +201,11 @@ namespace AvaloniaGUI.Views
             // There should always be a default value for the hash algorithm
             // if for some reason there is no active value, send empty string
             string hashAlgo = "";
-            ComboBox? keyCombo = this.Find<ComboBox>("HashCombo");
-            if (keyCombo != null && keyCombo.SelectedItem != null)
+            ComboBox? hashCombo = this.Find<ComboBox>("HashCombo");
+            if (hashCombo != null && hashCombo.SelectedItem != null)
             {
-                var st = ((ComboBoxItem)keyCombo.SelectedItem).Content.ToString() ?? "";
-                hashAlgo = st.Replace(" ", "");
+                var hashText = ((ComboBoxItem)hashCombo.SelectedItem).Content.ToString() ?? "";
+                hashAlgo = hashText.Replace(" ", "");
             }
             return hashAlgo;
         }
@@ -359,16 +359,16 @@ namespace AvaloniaGUI.Views
         /// </summary>
         private static string GetCertificateUserResultMessage(ResultObject certificateResult, bool saveToFile)
         {
-            string te = "";
+            string returnMessage = "";
             if(certificateResult.Success)
             {
                 if(saveToFile)
                 {
-                    te = "New certificate successfully exported to file";
+                    returnMessage = "New certificate successfully exported to file";
                 }
                 else
                 {
-                    te = "New certificate successfully imported to system store";
+                    returnMessage = "New certificate successfully imported to system store";
                 }
             }
             else
@@ -377,33 +377,33 @@ namespace AvaloniaGUI.Views
                 {
                     // Code 32 covers two causes, told apart only by whether the message contains
                     // "revoked".
-                    case 32:
+                    case (int)ResultCode.UNAUTHORIZED:
                         if(certificateResult.Message.Contains("revoked")) //cert revoked
                         {
-                            te = "Certificate download failed due to revoked user certificate. Please make sure your Miderel certificate is up to date.";
+                            returnMessage = "Certificate download failed due to revoked user certificate. Please make sure your Miderel certificate is up to date.";
                         }
                         else
                         {
-                            te = "Certificate download failed due to incorrect User ID or no active SMS activation code.";
+                            returnMessage = "Certificate download failed due to incorrect User ID or no active SMS activation code.";
                         }
                         break;
                     // For code 33 the result message is taken to be the correct user name and is
                     // quoted back to the user.
-                    case 33:
-                        te = "Certificate download failed due to wrong user name. Please correct the user name to: '" + certificateResult.Message + "' and then try again.";
+                    case (int)ResultCode.NAME_MISMATCH:
+                        returnMessage = "Certificate download failed due to wrong user name. Please correct the user name to: '" + certificateResult.Message + "' and then try again.";
                         break;
-                    case 34:
-                        te = "Certificate download failed due to wrong SMS activation code. Please correct the SMS activation code and then try again.";
+                    case (int)ResultCode.ACTIVATION_CODE_MISMATCH:
+                        returnMessage = "Certificate download failed due to wrong SMS activation code. Please correct the SMS activation code and then try again.";
                         break;
                     // Any other code shows the server message followed by the numeric code, for
                     // example "(Error code: 40)".
                     default:
-                        te = "Unexpected error ocurred: " + Environment.NewLine + certificateResult.Message + " (Error code: " + certificateResult.Code.ToString() + ")";
+                        returnMessage = "Unexpected error ocurred: " + Environment.NewLine + certificateResult.Message + " (Error code: " + certificateResult.Code.ToString() + ")";
                         break;
                 }
             }
             
-            return te;
+            return returnMessage;
         }
     }
 }

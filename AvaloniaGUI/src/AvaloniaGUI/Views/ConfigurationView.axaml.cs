@@ -110,7 +110,7 @@ namespace AvaloniaGUI.Views
 
             var save = config.Save();
 
-            if(save.Success == true)
+            if(save.Success)
             {
                 NotifyConfigChanges();
                 SaveResultNotification("The configuration was saved successfully. Returning you to the main page.", true);
@@ -132,14 +132,14 @@ namespace AvaloniaGUI.Views
                 mb.HideCloseButton();
 
                 mb.SetOkDelegate(
-                    new MessageBox.NoParamDelegate(() =>
+                    () =>
                     {
                         SetResetButtonVisibility(false);
                         if(backToMain)
                         {
                             mainWindow.BackToMainView();
                         }
-                    })
+                    }
                 );
 
                 mb.Show();
@@ -183,13 +183,13 @@ namespace AvaloniaGUI.Views
                 mb.ShowCloseButton();
 
                 mb.SetOkDelegate(
-                    new MessageBox.NoParamDelegate(() =>
+                    () =>
                     {
                         IConfig config = ConfigInstance.GetInstance();
                         config.SetDefault();
 
                         var result = config.Save();
-                        if(result.Success == true)
+                        if(result.Success)
                         {
                             NotifyConfigChanges();
                             LoadConfig();
@@ -202,15 +202,15 @@ namespace AvaloniaGUI.Views
                         SetResetButtonVisibility(false);
                         EnableHamburgerButton(true);
                         mainWindow.BackToMainView();
-                    })
+                    }
                 );
 
                 mb.SetCloseDelegate(
-                    new MessageBox.NoParamDelegate(() =>
+                    () =>
                     {
                         SetResetButtonVisibility(false);
                         EnableHamburgerButton(true);
-                    })
+                    }
                 );
 
                 mb.Show();

@@ -48,7 +48,7 @@ namespace AvaloniaGUI.Views
             UpdateOnConfig();
             InitializeComponent();
 
-            this.PointerPressed += (Object a, PointerPressedEventArgs b) => { this.Focus(); };
+            this.PointerPressed += (a, b) => { this.Focus(); };
             // Keeps the user ID in step with later configuration changes.
             MainWindow.OnConfigChanged += UpdateOnConfig;
         }
@@ -98,12 +98,12 @@ namespace AvaloniaGUI.Views
         /// <summary>
         /// Sets IsChecked on the named radio button; a missing control is ignored.
         /// </summary>
-        private void SetRadioButtons(string componentName, bool selectedIndex)
+        private void SetRadioButtons(string componentName, bool isChecked)
         {
             RadioButton component = this.Find<RadioButton>(componentName);
             if (component != null)
             {
-                component.IsChecked = selectedIndex;
+                component.IsChecked = isChecked;
             }
         }
 
@@ -117,10 +117,10 @@ namespace AvaloniaGUI.Views
             renewCertParams.UserPin = this.Password;
 
             MessageBox messageBox = WindowUtils.GetMainWindow().Find<MessageBox>("MessageBox");
-            string userInputsValid = CheckUserInputs();
-            if (userInputsValid != "")
+            string inputCheckError = CheckUserInputs();
+            if (inputCheckError != "")
             {
-                messageBox.SetMessage(userInputsValid);
+                messageBox.SetMessage(inputCheckError);
                 messageBox.ShowOkButton();
                 messageBox.HideCloseButton();
                 // An empty OK delegate makes the OK button simply close the error message.
@@ -175,11 +175,11 @@ namespace AvaloniaGUI.Views
             {
                 return "Please enter a valid User ID / Signer ID.";
             }
-            if (this.UserId.Length > SecureClientCore.InputVerifier.ID_MAX_LENGTH)
+            if (this.UserId.Length > InputVerifier.ID_MAX_LENGTH)
             {
-                return string.Format("Please correct the User ID / Signer ID, maximum length is {0} characters.", SecureClientCore.InputVerifier.ID_MAX_LENGTH);
+                return string.Format("Please correct the User ID / Signer ID, maximum length is {0} characters.", InputVerifier.ID_MAX_LENGTH);
             }
-            if (!SecureClientCore.InputVerifier.LetterAndDigitsOnly(this.UserId))
+            if (!InputVerifier.LetterAndDigitsOnly(this.UserId))
             {
                 return "Please correct the User ID / Signer ID, only digits and letters (A-Z) are allowed.";
             }
@@ -188,7 +188,7 @@ namespace AvaloniaGUI.Views
                 // The password is checked only for file output. Complexity is tested before the
                 // two entries are compared, so a weak password is reported even when both entries
                 // match.
-                if (!SecureClientCore.InputVerifier.PasswordRulesCheck(this.Password))
+                if (!InputVerifier.PasswordRulesCheck(this.Password))
                 {
                     return "The entered password does not fit the required complexity, please see the criteria on the certificate download page.";
                 }
@@ -250,7 +250,7 @@ namespace AvaloniaGUI.Views
                     default:
                         // Any other code shows the raw service message together with its numeric
                         // code.
-                        returnMessage = "Unexpected error ocurred: " + System.Environment.NewLine + certificateResult.Message + " (Error code: " + certificateResult.Code + ")";
+                        returnMessage = "Unexpected error ocurred: " + Environment.NewLine + certificateResult.Message + " (Error code: " + certificateResult.Code + ")";
                         break;
                 }
             }

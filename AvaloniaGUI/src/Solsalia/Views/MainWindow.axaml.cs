@@ -12,7 +12,6 @@ using Avalonia.Markup.Xaml;
 using AvaloniaGUI.Models;
 using AvaloniaGUI.Views;
 using SecureClientCore;
-using static SecureClientCore.CACertificateController;
 
 namespace Solsalia.Views
 {
